@@ -33,7 +33,7 @@ namespace AppServer
                 {
                     db = new SqliteConnection("Data Source=:memory:");
                     db.Open();
-                    Ejecutar(File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(Servidor).Assembly.Location), "datos.sql")));
+                    Ejecutar(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "datos.sql")));
                 }
             }
             ServiceHost host = new ServiceHost(typeof(Servidor));
