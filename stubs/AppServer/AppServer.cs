@@ -52,14 +52,29 @@ namespace AppServer
         }
 
         #region Base de datos
-        static SqliteCommand Comando(string sql, object[] valores)
+        /// <summary>
+        /// Corre sql con sus valores como @p0, @p1... bajo el candado; un error sale como FaultException.
+        /// </summary>
+        static T Base<T>(string sql, object[] valores, Func<SqliteCommand, T> uso)
         {
-            SqliteCommand cmd = new SqliteCommand(sql, db);
-            for (int i = 0; i < valores.Length; i++)
+            lock (bloqueo)
             {
-                cmd.Parameters.AddWithValue("@p" + i, valores[i]);
+                try
+                {
+                    using (SqliteCommand cmd = new SqliteCommand(sql, db))
+                    {
+                        for (int i = 0; i < valores.Length; i++)
+                        {
+                            cmd.Parameters.AddWithValue("@p" + i, valores[i]);
+                        }
+                        return uso(cmd);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    throw new FaultException(ex.Message);
+                }
             }
-            return cmd;
         }
 
         /// <summary>
@@ -67,46 +82,25 @@ namespace AppServer
         /// </summary>
         static List<string> Filas(string sql, int max, params object[] valores)
         {
-            lock (bloqueo)
+            return Base(sql, valores, cmd =>
             {
-                try
+                List<string> filas = new List<string>();
+                using (SqliteDataReader r = cmd.ExecuteReader())
                 {
-                    List<string> filas = new List<string>();
-                    using (SqliteCommand cmd = Comando(sql, valores))
-                    using (SqliteDataReader r = cmd.ExecuteReader())
+                    while ((max < 0 || filas.Count < max) && r.Read())
                     {
-                        while ((max < 0 || filas.Count < max) && r.Read())
-                        {
-                            object[] v = new object[r.FieldCount];
-                            r.GetValues(v);
-                            filas.Add(string.Join("|", v));
-                        }
+                        object[] v = new object[r.FieldCount];
+                        r.GetValues(v);
+                        filas.Add(string.Join("|", v));
                     }
-                    return filas;
                 }
-                catch (Exception ex)
-                {
-                    throw new FaultException(ex.Message);
-                }
-            }
+                return filas;
+            });
         }
 
         static int Ejecutar(string sql, params object[] valores)
         {
-            lock (bloqueo)
-            {
-                try
-                {
-                    using (SqliteCommand cmd = Comando(sql, valores))
-                    {
-                        return cmd.ExecuteNonQuery();
-                    }
-                }
-                catch (Exception ex)
-                {
-                    throw new FaultException(ex.Message);
-                }
-            }
+            return Base(sql, valores, cmd => cmd.ExecuteNonQuery());
         }
 
         void Sesion()
