@@ -32,16 +32,16 @@ namespace KBpMztemBD
         /// <summary>
         /// Rebuilds the WCF channel from the endpoint values stored by Set_Appserver and replays
         /// the login input stored by ProgramLogin. The service contract requires a session, so a
-        /// new channel needs a fresh login before any other call. The old channel is replaced
-        /// without being closed.
+        /// new channel needs a fresh login before any other call. Set_Appserver aborts the old
+        /// channel.
         /// </summary>
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            // A login result of 1 counts as failure here, and its error text becomes the
-            // COMException message. A dropped connection during this replay makes ProgramLogin
-            // return 0, so that case is not treated as failure.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // A login result of 1 counts as failure here, and so does a 0 with error text, which is
+            // how ProgramLogin reports a dropped connection. The error text becomes the
+            // COMException message.
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || !String.IsNullOrEmpty(g_Txterror))
             {
                 throw new COMException(g_Txterror);
             }                       
@@ -57,6 +57,10 @@ namespace KBpMztemBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IKBpMztemWCF>((string)valueA, (string)valueB).Channel;
         }
 
@@ -284,6 +288,7 @@ namespace KBpMztemBD
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
+            DateTime inicio = DateTime.UtcNow;
             try
             {
                 Object[] datosin = (Object[])pDataIN;
@@ -312,7 +317,15 @@ namespace KBpMztemBD
             }
             catch (TimeoutException e)
             {
+                TimeSpan espera = DateTime.UtcNow - inicio;
                 InicializaServer();
+                // After a full OperationTimeout the server may already have run the statement, so
+                // it is not sent again. A timeout that comes sooner is a dropped connection (Mono
+                // reports one so) and is retried like one.
+                if (espera >= ((IClientChannel)com).OperationTimeout)
+                {
+                    throw new COMException(e.GetType().FullName + "  " + this.Message);
+                }
 
                 Object[] datosin = (Object[])pDataIN;
                 Object[] datosout;
@@ -331,6 +344,7 @@ namespace KBpMztemBD
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
+            DateTime inicio = DateTime.UtcNow;
             try
             {
                 Object x = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -351,7 +365,13 @@ namespace KBpMztemBD
             }
             catch (TimeoutException e)
             {
+                TimeSpan espera = DateTime.UtcNow - inicio;
                 InicializaServer();
+                // As in EjecutarSQL: a delta the server may already have applied is not sent again.
+                if (espera >= ((IClientChannel)com).OperationTimeout)
+                {
+                    throw new COMException(e.GetType().FullName + this.Message);
+                }
 
                 Object x = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return (x == null) ? (Object)DBNull.Value : x;
