@@ -61,7 +61,7 @@ namespace KBpMztemBD
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<IKBpMztemWCF>((string)valueA, (string)valueB).Channel;
+            com = new ServiceWrapper<IKBpMztemWCF>(valueA, valueB).Channel;
         }
 
         /// <summary>
@@ -234,8 +234,7 @@ namespace KBpMztemBD
             try
             {
                 Object[] parametros = (Object[])pDataIN;
-                int x = com.GenerarRMT(parametros);
-                return x;
+                return com.GenerarRMT(parametros);
             }
             catch (FaultException ex)
             {
@@ -350,7 +349,7 @@ namespace KBpMztemBD
                 Object x = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is returned as DBNull.Value so the COM caller receives a variant
                 // instead of a null reference.
-                return (x == null) ? (Object)DBNull.Value : x;
+                return (x == null) ? DBNull.Value : x;
             }
             catch (FaultException ex)
             {
@@ -361,7 +360,7 @@ namespace KBpMztemBD
                 InicializaServer();
 
                 Object x = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (x == null) ? (Object)DBNull.Value : x;
+                return (x == null) ? DBNull.Value : x;
             }
             catch (TimeoutException e)
             {
@@ -374,7 +373,7 @@ namespace KBpMztemBD
                 }
 
                 Object x = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (x == null) ? (Object)DBNull.Value : x;
+                return (x == null) ? DBNull.Value : x;
             }
             catch (Exception ex)
             {
