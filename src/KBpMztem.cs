@@ -388,9 +388,8 @@ namespace KBpMztemBD
             if (CommandText == null) { CommandText = ""; }
             if (Params is DBNull) { Params = ""; }
             Object[] parametros;
-            // A single non-array value is wrapped in a one-element array. The DBNull check can
-            // never be true here, since DBNull was already replaced above.
-            if (Params is Object[] && !(Params is DBNull)) { parametros = (Object[])Params; }
+            // A single non-array value is wrapped in a one-element array.
+            if (Params is Object[]) { parametros = (Object[])Params; }
             else { parametros = new Object[1]; parametros[0] = Params; }
 
             try
