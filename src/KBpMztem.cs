@@ -48,7 +48,7 @@ namespace KBpMztemBD
         }
 
         #endregion
-        #region Iplicacion de metodos IKBpMztem
+        #region Implementacion de metodos IKBpMztem
 
         /// <summary>
         /// Metodo que crea el cliente del WCF.
